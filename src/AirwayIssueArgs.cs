@@ -1,6 +1,6 @@
 using Zalrevel.ManikinCapabilitiesLib.Enumerations;
 using Zalrevel.ManikinCapabilitiesHelper;
-using Zalrevel.ScenarioFileLib.Enumerations;
+using static Zalrevel.ScenarioFileLib.Enumerations;
 
 namespace SimulatorService
 {

@@ -1,10 +1,9 @@
 using Zalrevel.ManikinCapabilitiesHelper;
 using Zalrevel.ManikinCapabilitiesLib.Enumerations;
-using Zalrevel.ScenarioFileLib.Enumerations;
+using static Zalrevel.ScenarioFileLib.Enumerations;
 using ZalrevelUtil;
 using NetClientLib;
 using NetDataLib;
-using NetRpcLib;
 using SimulatorApi;
 using SimulatorService.Events;
 using System;
@@ -828,6 +827,8 @@ namespace SimulatorService
             _params.Subscribe(ParameterName.AirwayDecreasedCervicalMotion, AirwayIssueChangedFromServer);
             _params.Subscribe(ParameterName.AirwayTrismus, AirwayIssueChangedFromServer);
             _params.Subscribe(ParameterName.AirwayFBAO, AirwayIssueChangedFromServer);
+            _params.Subscribe(ParameterName.AirFlowBlocked, AirwayIssueChangedFromServer);
+            _params.Subscribe(ParameterName.AirwayTracheostomaOpeningPercent, StomaChangedFromServer);
             _params.Subscribe(ParameterName.AirwayStomachDecompression, StomachDecompressionChangedFromServer);
             _params.Subscribe(ParameterName.StomachInflationMain, StomachInflationDetectedChangedFromServer);
             _params.Subscribe(ParameterName.IntubationMistakeBool, RightStemIntubationDetectedChangedFromServer);
@@ -877,6 +878,11 @@ namespace SimulatorService
         /// </summary>
         public void SetupParameters()
         {
+            // The assisted-ventilation timer is created before the subscription, since
+            // VentilationVolumeChanged restarts it on every rising edge, the first included.
+            assistedVentTimer = new Timer();
+            assistedVentTimer.Tick += new EventHandler(assistedVentTimer_Tick);
+            assistedVentTimer.Interval = 1000;
             // Subscribes before pushing the initial values, so a change arriving meanwhile is
             // still delivered. If Subscribe throws, the manikin type is not read and the
             // converters keep the default thresholds.
@@ -905,16 +911,11 @@ namespace SimulatorService
             VentilationVolumeChanged(this, null);
             RespRateChangedFromServer(this, null);
             CO2ExhalationChangedFromServer(this, null);
-            AirFlowBlockedChanged(false);
+            airFlowBlockedChanged(this, null);
             //Server doesnt provide display with current params for lung recruitemnt or the innate-combobox-values. Also, this is an UI-only feature.
             LungRecruitmentChangedFromServer(this, null);
             presetSelectionChanged(this, null);
             LungRecruitmentFlagChangedFromServer(this, null);
-            // The assisted-ventilation timer is created only here, at the end of setup.
-            // VentilationVolumeChanged relies on it existing once a rising edge occurs.
-            assistedVentTimer = new Timer();
-            assistedVentTimer.Tick += new EventHandler(assistedVentTimer_Tick);
-            assistedVentTimer.Interval = 1000;
         }
 
 
@@ -995,6 +996,21 @@ namespace SimulatorService
                         StomaParam);
 
                     AirwayIssueChange(a);
+                }
+                catch (Exception e)
+                {
+                    ClientWarningManager.get().reportException(e);
+                }
+            }
+        }
+
+        public void StomaChangedFromServer(object sender, EventArgs args)
+        {
+            if (StomaChanged != null)
+            {
+                try
+                {
+                    StomaChanged(StomaParam);
                 }
                 catch (Exception e)
                 {

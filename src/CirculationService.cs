@@ -1,5 +1,5 @@
 using System;
-using Zalrevel.ScenarioFileLib.Enumerations;
+using static Zalrevel.ScenarioFileLib.Enumerations;
 using SimulatorApi;
 using SimulatorService.Events;
 using SimulatorService.EventArgTypes;

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using Zalrevel.ManikinCapabilitiesHelper;
 using Zalrevel.ManikinCapabilitiesLib.Enumerations;
-using Zalrevel.ScenarioFileLib.Enumerations;
+using static Zalrevel.ScenarioFileLib.Enumerations;
 using SimulatorService.Events;
 using SimulatorService.Sound;
 using SimulatorApi;
