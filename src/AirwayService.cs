@@ -914,6 +914,7 @@ namespace SimulatorService
             airFlowBlockedChanged(this, null);
             //Server doesnt provide display with current params for lung recruitemnt or the innate-combobox-values. Also, this is an UI-only feature.
             LungRecruitmentChangedFromServer(this, null);
+            LungRecruitment2ChangedFromServer(this, null);
             presetSelectionChanged(this, null);
             LungRecruitmentFlagChangedFromServer(this, null);
         }

@@ -522,9 +522,9 @@ namespace SimulatorService {
         }
 
 
-        private static bool IsSimMan3G() {
+        private bool IsSimMan3G() {
             // Groups the manikin types that share the mute-cancel timing rule above.
-            switch (SessionManager.get().ManikinType) {
+            switch (_manikin ?? SessionManager.get().ManikinType) {
                 case ManikinNameEnum.SimMan3G:
                 case ManikinNameEnum.SimMan3GPlus:
                 case ManikinNameEnum.SimManW:

@@ -59,12 +59,16 @@ public class AirwayTests
     public void SetupWithoutAnAirFlowListenerPushesTheOtherValues()
     {
         parameters.Write(ParameterName.LungRecruitmentBool, true);
+        parameters.Write(ParameterName.AirwayOpenBreathsMinNrOKVentsPhase2, 7);
         var flags = new List<bool>();
+        var phase2 = new List<int>();
         service.LungRecruitmentFlagChange += flags.Add;
+        service.LungRecruitment2Change += phase2.Add;
 
         service.SetupParameters();
 
         Assert.Equal(new[] { true }, flags);
+        Assert.Equal(new[] { 7 }, phase2);
     }
 
     [Fact]

@@ -242,6 +242,12 @@ public class SoundTests
         SessionManager.get().ManikinType = ManikinNameEnum.ManikinNumber28;
         service.CancelMuteAuscultation();
         Assert.Equal(new[] { 75, 15, 0 }, times);
+
+        // A manikin given to the service wins over the session's.
+        SessionManager.get().ManikinType = ManikinNameEnum.SimMan3G;
+        parameters.Write(ParameterName.SAPSAuscultationMuteTime, 75);
+        new SoundService(parameters, ManikinNameEnum.ManikinNumber28).CancelMuteAuscultation();
+        Assert.Equal(0, service.AuscultationMuteTime);
     }
 
     [Fact]
