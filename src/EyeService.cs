@@ -609,10 +609,7 @@ namespace SimulatorService
 
         private void OnLightSensitivityChanged(object sender, EventArgs e)
         {
-            LightSensitivity sensitivity;
-            // If parsing fails, TryParse leaves the default enum value (zero), and that value is
-            // still raised.
-            Enum.TryParse(_params.ReadString(ParameterName.LightSensitivity), out sensitivity);
+            LightSensitivity sensitivity = EyeLightSensitivityEnumFromString(_params.ReadString(ParameterName.LightSensitivity));
             LightSensivityChanged?.Invoke(sensitivity);
         }
 
@@ -631,7 +628,7 @@ namespace SimulatorService
             PupilSizeChanged?.Invoke(eye, size);
 
             //Adjust the size of the papillae as well.
-            OnReducedPapillaeSpeedChange( null, null );
+            OnNoPupilResponseAnyEye( null, null );
         }
 
         private void OnLeftPupilSizeChanged( object sender, EventArgs args )

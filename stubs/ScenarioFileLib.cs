@@ -80,6 +80,21 @@ namespace Zalrevel.ScenarioFileLib
                 .FirstOrDefault(value => string.Equals(PulseEnumToString(value), pulse, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>
+        /// Reads the symbols that the light sensitivity parameter holds: "+++" brisk, "++" normal,
+        /// "+" sluggish, "0" no reaction; other text gives Normal.
+        /// </summary>
+        public static EyeLightSensitivityEnum EyeLightSensitivityEnumFromString(string sensitivity)
+        {
+            switch (sensitivity)
+            {
+                case "+++": return EyeLightSensitivityEnum.Brisk;
+                case "+": return EyeLightSensitivityEnum.Sluggish;
+                case "0": return EyeLightSensitivityEnum.NoReaction;
+                default: return EyeLightSensitivityEnum.Normal;
+            }
+        }
+
         public static string EyelidStatusEnumToString(EyelidStatusEnum status)
         {
             return status == EyelidStatusEnum.Closed ? "closed" : "opened";

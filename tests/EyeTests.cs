@@ -43,8 +43,8 @@ public class EyeTests
 
         service.SetLidStatus(EyelidStatusEnum.CLOSED);
         Assert.Equal("closed", service.EyelidStatus);
-        service.SetLightSensitivity("Sluggish");
-        Assert.Equal("Sluggish", parameters.ReadString(ParameterName.LightSensitivity));
+        service.SetLightSensitivity("+");
+        Assert.Equal("+", parameters.ReadString(ParameterName.LightSensitivity));
         service.Reset();
         Assert.Equal(1, parameters.ReadInt(ParameterName.SAPSResetEyesCommand));
     }
@@ -73,7 +73,7 @@ public class EyeTests
         parameters.Write(ParameterName.SAPSBlinkEyeCommandLocal, 2);
         parameters.Write(ParameterName.BlinkingFrequenzy, 9);
         parameters.Write(ParameterName.EyelidStatus, "CLOSED");
-        parameters.Write(ParameterName.LightSensitivity, "Brisk");
+        parameters.Write(ParameterName.LightSensitivity, "+++");
         parameters.Write(ParameterName.CurrentPupilSizeLeftDoc, 6);
         parameters.Write(ParameterName.ReducedPapillaeSpeedMode, 1);
         parameters.Write(ParameterName.NoPupilResponseRightEye, true);
