@@ -225,8 +225,8 @@ namespace SimulatorService {
 
             // Takes the second segment of "label;name". The Contains check above guarantees that
             // segment exists.
-            var scaledName = other.Split(';')[1];
-            return fileName.Equals(scaledName, StringComparison.InvariantCultureIgnoreCase);
+            var currentFileName = other.Split(';')[1];
+            return fileName.Equals(currentFileName, StringComparison.InvariantCultureIgnoreCase);
         }
 
         public void ToggleVocalRepeat() {
@@ -384,8 +384,8 @@ namespace SimulatorService {
         
         public void SetPregnancyContractionSound(string vocalFile, Predicate<string> willUserAllowTransferIfFileIsBig) {
             if (vocalFile.StartsWith(ServerMarker)) {
-                // Strips the marker prefix. The literal 9 equals ServerMarker.Length.
-                SetPregnancyContractionSound(vocalFile.Substring(9));
+                // Strips the marker prefix.
+                SetPregnancyContractionSound(vocalFile.Substring(ServerMarker.Length));
             } else if (File.Exists(vocalFile) && willUserAllowTransferIfFileIsBig(vocalFile)) {
                 var uploadedFileName = GetUniqueFileName(vocalFile);
                 var newName = FolderManager.Get().MakeRelativeServerPath(uploadedFileName);
@@ -516,8 +516,8 @@ namespace SimulatorService {
             // Precondition: fileName must start with the user vocal base directory, or the
             // substring is wrong or throws. Separators are removed to flatten the path, so
             // "base\a\b.wav" becomes "ab.wav".
-            var scrollBack = fileName.Substring(FolderManager.Get().GetUserVocalSoundBaseDirectory().Length);
-            var fileNameRelativeToSrv = scrollBack.Replace(Path.DirectorySeparatorChar.ToString(), "");
+            var relativePath = fileName.Substring(FolderManager.Get().GetUserVocalSoundBaseDirectory().Length);
+            var fileNameRelativeToSrv = relativePath.Replace(Path.DirectorySeparatorChar.ToString(), "");
             return fileNameRelativeToSrv;
         }
 
