@@ -60,7 +60,7 @@ namespace SimulatorService
         /// switched off. If it is switched off without ever being switched on, these initial values
         /// are written instead.
         /// </summary>
-        int storedBlinkSignal = 2;
+        int storedBlinkingFrequency = 2;
         string storedLidStatus = EyelidStatusEnumToString(EyelidStatusEnum.Open);
 
         public ConvulsionService(ISimulatorParameters parameters = null)
@@ -205,13 +205,13 @@ namespace SimulatorService
             if (choices == null)
                 return new List<KeyValuePair<string, T>>();
 
-            List<KeyValuePair<string, T>> supportedConvulsionTypes = new List<KeyValuePair<string, T>>();
+            List<KeyValuePair<string, T>> supportedTypes = new List<KeyValuePair<string, T>>();
             foreach (var type in choices)
             {
                 if(Enum.TryParse(type, out T result))
-                    supportedConvulsionTypes.Add(new KeyValuePair<string, T>(type, result));
+                    supportedTypes.Add(new KeyValuePair<string, T>(type, result));
             }
-            return supportedConvulsionTypes;
+            return supportedTypes;
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace SimulatorService
             if (enabled)
             {
                 storedLidStatus = parameters.ReadString(ParameterName.EyelidStatus);
-                storedBlinkSignal = parameters.ReadInt(ParameterName.BlinkingFrequenzy);
+                storedBlinkingFrequency = parameters.ReadInt(ParameterName.BlinkingFrequenzy);
 
                 parameters.Write(ParameterName.EyelidStatus, EyelidStatusEnumToString(EyelidStatusEnum.Closed));
                 parameters.Write(ParameterName.BlinkingFrequenzy, SevereBlinkingFrequency);
@@ -311,7 +311,7 @@ namespace SimulatorService
             else
             {
                 parameters.Write(ParameterName.EyelidStatus, storedLidStatus);
-                parameters.Write(ParameterName.BlinkingFrequenzy, storedBlinkSignal);
+                parameters.Write(ParameterName.BlinkingFrequenzy, storedBlinkingFrequency);
             }
         }
 
