@@ -17,7 +17,7 @@ namespace SimulatorService
 
         #region get params
 
-        public int BleedingLowerPortRatePercent => _params.ReadInt((ParameterName.BleedingLowerPortValue));
+        public int BleedingLowerPortRatePercent => _params.ReadInt(ParameterName.BleedingLowerPortValue);
         public bool BleedingLowerPortEnabled => _params.ReadBool(ParameterName.BleedingLowerPortEnabled);
         public string BleedingLowerPortBleedingType => _params.ReadString(ParameterName.BleedingLowerPortBleedingType);
 
@@ -27,9 +27,9 @@ namespace SimulatorService
 
         public int BleedingUterusBleedingRateMlPerMin =>
             _params.ReadInt(ParameterName.BleedingUterusBleedingMlPerMinute);
-        public int BleedingAccumulatedBloodLossMl => _params.ReadInt((ParameterName.BleedingBloodLossMl));
-        public int BleedingBloodTankLossMl => _params.ReadInt((ParameterName.BleedingBloodTankLossMl));
-        public int BleedingFilledBloodTankVolumeMl => _params.ReadInt((ParameterName.BleedingFilledBloodTankVolumeMl));
+        public int BleedingAccumulatedBloodLossMl => _params.ReadInt(ParameterName.BleedingBloodLossMl);
+        public int BleedingBloodTankLossMl => _params.ReadInt(ParameterName.BleedingBloodTankLossMl);
+        public int BleedingFilledBloodTankVolumeMl => _params.ReadInt(ParameterName.BleedingFilledBloodTankVolumeMl);
         public int BleedingMeasuredBloodFlow => _params.ReadInt(ParameterName.BleedingMeasuredBloodFlow);
 
         public int BleedingRateHardwareFactor => _params.ReadInt(ParameterName.BleedingRateFactor);
@@ -128,12 +128,12 @@ namespace SimulatorService
 
             if (lowerPortValue.HasValue)
             {
-                _params.Write((ParameterName.BleedingLowerPortValue), lowerPortValue.Value);
+                _params.Write(ParameterName.BleedingLowerPortValue, lowerPortValue.Value);
             }
 
             if (upperPortValue.HasValue)
             {
-                _params.Write((ParameterName.BleedingUpperPortValue), upperPortValue.Value);
+                _params.Write(ParameterName.BleedingUpperPortValue, upperPortValue.Value);
             }
 
             // Ports are set as a venous flag but stored as a bleeding-type string;
